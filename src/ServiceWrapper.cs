@@ -1,0 +1,19 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Crea el canal net.tcp (sin seguridad) hacia el servicio valueB en la direccion base valueA.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string address, string serviceName)
+        {
+            EndpointAddress endpoint = new EndpointAddress(new Uri(new Uri(address), serviceName));
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), endpoint).CreateChannel();
+        }
+    }
+}
