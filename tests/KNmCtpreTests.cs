@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
-using KNmCtpreBD;
 using Xunit;
 
 namespace KNmCtpreBD.Tests
