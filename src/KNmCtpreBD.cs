@@ -108,13 +108,13 @@ namespace KNmCtpreBD
         /// <summary>
         /// Rebuilds the channel and logs in again with the values kept from the last Set_Appserver
         /// and ProgramLogin calls, so both must have run before any retry path reaches here. It
-        /// throws only when the login returns 1. A login that fails by communication error or
-        /// timeout returns 0 and is not reported here.
+        /// throws when the login returns anything but 0, including the 1 of a login that fails by
+        /// communication error or timeout.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 // The login error text becomes the COM error, so a failed re-login during a retry
                 // aborts the original call.
@@ -421,6 +421,7 @@ namespace KNmCtpreBD
         /// </param>
         /// <returns>
         /// 0 Entra pasa el login.
+        /// 1 Error de comunicacion o tiempo agotado.
         /// 100 No existe el usuario.
         /// 200 No hay Base de Datos Activa.
         /// 300 Esta caducado.
@@ -447,13 +448,13 @@ namespace KNmCtpreBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out =0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exx)
             {

@@ -242,21 +242,28 @@ namespace KNmCtpreBD.Tests
             object dataOut;
             string error;
             Login(client, "ADMIN", out dataOut, out error);
+            KNmCtpre gone = new KNmCtpre();
+            gone.Set_Appserver(address, "AppServer");
+            Login(gone, "CONS", out dataOut, out error);
+            object parameters = "CONS";
+            object ownerData = null;
+            client.AS_Execute("AS", "DELETE FROM usuarios WHERE codi_usua = ?", ref parameters, ref ownerData);
 
             host.Close();
             host = AppServerService.Open(address, "AppServer");
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Contains("CONS", Assert.Throws<COMException>(() => gone.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
 
             host.Close();
             host = AppServerService.Open(address, "AppServer");
             int recsOut;
             Records(client, "SELECT codi_prog FROM programas", DBNull.Value, -1, out recsOut);
             Assert.True(recsOut >= 3);
+            Assert.Equal(1, Login(gone, "ADMIN", out dataOut, out error));
 
             host.Close();
             host = AppServerService.Open(address, "AppServer");
-            object parameters = 1;
-            object ownerData = null;
+            parameters = 1;
             Assert.Throws<COMException>(() => client.AS_Execute("AS", "UPDATE programas SET contabiliza = ?", ref parameters, ref ownerData));
             host.Close();
         }
