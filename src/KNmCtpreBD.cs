@@ -125,7 +125,7 @@ namespace KNmCtpreBD
 
         /// <summary>
         /// The two values are kept so a reconnect can rebuild the channel the same way. Calling
-        /// this again replaces the channel without closing the old one.
+        /// this again aborts the old channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -135,6 +135,8 @@ namespace KNmCtpreBD
             // The service contract requires a session, so a new channel starts a new server
             // session. A login is needed again before state-dependent calls, which is why
             // InicializaServer logs in right after this.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
