@@ -132,11 +132,11 @@ namespace KNmCtpreBD
             this.g_valueA = valueA;
             this.g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             // The service contract requires a session, so a new channel starts a new server
             // session. A login is needed again before state-dependent calls, which is why
             // InicializaServer logs in right after this.
-            if (com != null)
-                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
