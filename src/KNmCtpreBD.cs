@@ -16,7 +16,7 @@ namespace KNmCtpreBD
     [Guid("E9A70ECA-EC6D-48B5-9A04-A1DA23DBBED2")]
     public interface IKNmCtpre
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         /// <summary>
         /// login y permite consultar las bases de datos permitidas.
         /// </summary>
@@ -91,8 +91,8 @@ namespace KNmCtpreBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_serviceName;
 
         #endregion
 
@@ -113,7 +113,7 @@ namespace KNmCtpreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 // The login error text becomes the COM error, so a failed re-login during a retry
@@ -127,17 +127,17 @@ namespace KNmCtpreBD
         /// The two values are kept so a reconnect can rebuild the channel the same way. Calling
         /// this again aborts the old channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string serviceName)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_address = address;
+            this.g_serviceName = serviceName;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
             // The service contract requires a session, so a new channel starts a new server
             // session. A login is needed again before state-dependent calls, which is why
             // InicializaServer logs in right after this.
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(address, serviceName).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

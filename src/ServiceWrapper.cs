@@ -4,7 +4,7 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal net.tcp (sin seguridad) hacia el servicio valueB en la direccion base valueA.
+    /// Crea el canal net.tcp (sin seguridad) hacia el servicio serviceName en la direccion base address.
     /// </summary>
     public class ServiceWrapper<T>
     {
