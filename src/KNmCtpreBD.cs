@@ -206,7 +206,7 @@ namespace KNmCtpreBD
             object[] tmpDatos;
             // The service contract takes object[], so a single value is wrapped rather than passed
             // as is.
-            if (Params is object[] && !(Params is DBNull)) 
+            if (Params is object[])
                 tmpDatos = (object[])Params;
             else
                 tmpDatos = new object[] { Params };
@@ -436,10 +436,9 @@ namespace KNmCtpreBD
                 // The input is stored before the cast, so InicializaServer can repeat this same
                 // login after a reconnect.
                 g_data_in = p_data_in;
-                object[] dataIn = (object[])p_data_in;
                 object[] tmpObject;
-                int tmpInt = com.ProgramLogin(dataIn, out tmpObject, out p_txtError);
-                p_data_out = (object)tmpObject;
+                int tmpInt = com.ProgramLogin((object[])p_data_in, out tmpObject, out p_txtError);
+                p_data_out = tmpObject;
                 return tmpInt;
             }
             catch (FaultException ex)
@@ -566,9 +565,8 @@ namespace KNmCtpreBD
             {
                 // The cast is inside the try, so a non-array argument is reported as a
                 // COMException carrying InvalidCastException in its text.
-                object[] p_arr_programa = (object[])pArrPrograma;
                 object[] tmpObject;
-                com.BuscarPathProgramaArreglo(p_arr_programa, pStParams, pStTipUsua, pStCodUsua,
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua,
                                               out tmpObject);
                 pDataOUT = tmpObject;
             }
@@ -598,9 +596,7 @@ namespace KNmCtpreBD
         {
             try
             {
-                object[] p_data_in = (object[])pDataIN;
-                int r = com.GenerarRMT(p_data_in);
-                return r;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -628,8 +624,7 @@ namespace KNmCtpreBD
         {
             try
             {
-                object[] p_data_in=(object[]) pDataIN;
-                com.AsignaEmpresa(p_data_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -651,24 +646,18 @@ namespace KNmCtpreBD
 
         /// <summary>
         /// The only IKNmCtpre member that reconnects and retries once on a lost connection or
-        /// timeout. The retry re-reads pDataIN into its own locals.
+        /// timeout.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] p_data_in;
-            object[] tmp;
-            int tmpI;
-
-            object[] p_data_in2;
-            object[] tmp3;
-            int tmpI2;
+            object[] tmpObject;
+            int tmpInt;
             
             try
             {
-                p_data_in = (object[])pDataIN;
-                tmpI = com.EjecutarSQL(p_data_in, out tmp, out pStError);
-                pDataOUT = tmp;
-                return tmpI;
+                tmpInt = com.EjecutarSQL((object[])pDataIN, out tmpObject, out pStError);
+                pDataOUT = tmpObject;
+                return tmpInt;
             }
             catch (FaultException ex)
             {
@@ -678,19 +667,17 @@ namespace KNmCtpreBD
             {
                 // As in the other retries, a second failure escapes this catch unconverted.
                 InicializaServer();
-                p_data_in2 = (object[])pDataIN;
-                tmpI2 = com.EjecutarSQL(p_data_in2, out tmp3, out pStError);
-                pDataOUT = tmp3;
-                return tmpI2;
+                tmpInt = com.EjecutarSQL((object[])pDataIN, out tmpObject, out pStError);
+                pDataOUT = tmpObject;
+                return tmpInt;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 
-                p_data_in2 = (object[])pDataIN;
-                tmpI2 = com.EjecutarSQL(p_data_in2, out tmp3, out pStError);
-                pDataOUT = tmp3;
-                return tmpI2;
+                tmpInt = com.EjecutarSQL((object[])pDataIN, out tmpObject, out pStError);
+                pDataOUT = tmpObject;
+                return tmpInt;
             }
             catch(Exception exx)
             {
